@@ -271,14 +271,15 @@ namespace Ixlano.Service.DataBase
         /// </summary>
         public IEnumerable<CONVERTER_DOC> GetWaitConvertItems(List<string> projectList, int TakeCount)
         {
-            // Waiting items are queued, document-error or status-error rows that have been
-            // requeued fewer than 2 times. One row is kept per document number, so duplicates of a
-            // document are handed out only once per call. projectList is not used in this filter.
+            // Waiting items are queued, document-error or status-error rows of the listed projects
+            // that have been requeued fewer than 2 times. One row is kept per document number, the
+            // oldest, so duplicates of a document are handed out only once per call, oldest first.
             var items = m.CONVERTER_DOC.OrderBy(n => n.CREATE_DATETIME)
+                .Where(n=>projectList.Contains(n.PROJECT_NO))
                 .Where(n=>n.RECONVERTER <2 && (n.STATUS == (int)StatusCodeType.ConvertQStatus 
                 || n.STATUS == (int)StatusCodeType.ConvertDocError 
-                || n.STATUS == (int)StatusCodeType.ConvertStatusError)).GroupBy(g => g.DOCUMENT_ID)
-                .Select(n => n.FirstOrDefault()).Take(TakeCount);
+                || n.STATUS == (int)StatusCodeType.ConvertStatusError)).GroupBy(g => g.DOCUMENT_ID).OrderBy(g => g.Min(o => o.CREATE_DATETIME))
+                .Select(n => n.OrderBy(o => o.CREATE_DATETIME).FirstOrDefault()).Take(TakeCount);
 
             return items;
         }

@@ -134,6 +134,7 @@ namespace Ixlano.Service.DataBase.Tests
             Queue("d", "103", StatusCodeType.ConvertPageError);
             Queue("e", "104", StatusCodeType.ConvertPDFStart);
             Queue("f", "105", StatusCodeType.ConvertEnd);
+            Queue("g", "106", project: "8");
 
             var items = this.m.GetWaitConvertItems(new List<string> { "7" }, 10).ToList();
             Assert.Equal(new[] { "100", "101", "102" }, items.Select(n => n.DOCUMENT_ID).OrderBy(n => n));
@@ -165,11 +166,11 @@ namespace Ixlano.Service.DataBase.Tests
             Assert.Equal(1, this.m.SetCleanUpItem("a", 1));
             var row = Row("a");
             Assert.Equal(((int)StatusCodeType.ConvertQStatus, 1, (DateTime?)null), (row.STATUS, row.RECONVERTER, row.END_DATETIME));
-            Assert.Single(this.m.GetWaitConvertItems(null, 10));
+            Assert.Single(this.m.GetWaitConvertItems(new List<string> { "7" }, 10));
 
             Assert.Equal(1, this.m.SetCleanUpItem("a", 1));
             Assert.Equal(2, Row("a").RECONVERTER);
-            Assert.Empty(this.m.GetWaitConvertItems(null, 10));
+            Assert.Empty(this.m.GetWaitConvertItems(new List<string> { "7" }, 10));
             Assert.Equal(0, this.m.SetCleanUpItem("unknown", 1));
         }
 
