@@ -386,12 +386,12 @@ namespace Ixlano.Service.DataBase
         }
 
         /// <summary>
-        /// The where argument is not applied; only the status filter and takeCount limit the rows.
+        /// The rows of the status that pass the where argument, at most takeCount of them.
         /// </summary>
         public List<ConvertItem> GetConvertItems(StatusCodeType statusCodeType, Func<CONVERTER_DOC, bool> where, int takeCount = 100)
         {
             List<ConvertItem> converterItems = new List<ConvertItem>();
-            var items = m.CONVERTER_DOC.Where(n => n.STATUS == (int)statusCodeType).Take(takeCount).ToList();
+            var items = m.CONVERTER_DOC.Where(n => n.STATUS == (int)statusCodeType).Where(where).Take(takeCount).ToList();
 
             if (items.Count() > 0)
             {

@@ -190,6 +190,7 @@ namespace Ixlano.Service.DataBase.Tests
             var limited = this.m.GetConvertItems(StatusCodeType.ConvertEnd, n => true, 1);
             Assert.Equal(("ConvertEnd", "svc1"), (limited.Single().ConvertState, limited.Single().ServiceID));
             Assert.NotNull(limited.Single().ConvertPath);
+            Assert.Equal("b", this.m.GetConvertItems(StatusCodeType.ConvertEnd, n => n.ID == "b").Single().ConvertID);
         }
 
         [Fact]
