@@ -286,10 +286,10 @@ namespace Ixlano.Service.DataBase
 
         public List<CONVERTER_DOC> GetConvertingItems(List<string> projectList)
         {
-            // "Converting" means any status above 0 and below ConvertEnd, only for listed projects
-            // and rows requeued fewer than 2 times, oldest first.
+            // "Converting" means any status above ConvertQStatus and below ConvertEnd, only for listed
+            // projects and rows requeued fewer than 2 times, oldest first.
             return m.CONVERTER_DOC.OrderBy(n => n.CREATE_DATETIME).Where(n=>projectList.Contains(n.PROJECT_NO))
-                .Where(n => n.STATUS > 0 && n.STATUS < (int)StatusCodeType.ConvertEnd && n.RECONVERTER < 2).ToList();
+                .Where(n => n.STATUS > (int)StatusCodeType.ConvertQStatus && n.STATUS < (int)StatusCodeType.ConvertEnd && n.RECONVERTER < 2).ToList();
         }
 
         #endregion
@@ -422,7 +422,7 @@ namespace Ixlano.Service.DataBase
             List<ConvertItem> converterItems = new List<ConvertItem>();
             var items = (from n in m.CONVERTER_DOC
                          where n.SERVICE_ID == ServiceID
-                         where n.STATUS > 0
+                         where n.STATUS > (int)StatusCodeType.ConvertQStatus
                          where n.STATUS < (int)StatusCodeType.ConvertEnd
                          select n).ToList();
 
