@@ -274,14 +274,12 @@ namespace Ixlano.Service.DataBase
             // Waiting items are queued, document-error or status-error rows of the listed projects
             // that have been requeued fewer than 2 times. One row is kept per document number, the
             // oldest, so duplicates of a document are handed out only once per call, oldest first.
-            var items = m.CONVERTER_DOC.OrderBy(n => n.CREATE_DATETIME)
+            return m.CONVERTER_DOC.OrderBy(n => n.CREATE_DATETIME)
                 .Where(n=>projectList.Contains(n.PROJECT_NO))
                 .Where(n=>n.RECONVERTER <2 && (n.STATUS == (int)StatusCodeType.ConvertQStatus 
                 || n.STATUS == (int)StatusCodeType.ConvertDocError 
                 || n.STATUS == (int)StatusCodeType.ConvertStatusError)).GroupBy(g => g.DOCUMENT_ID).OrderBy(g => g.Min(o => o.CREATE_DATETIME))
                 .Select(n => n.OrderBy(o => o.CREATE_DATETIME).FirstOrDefault()).Take(TakeCount);
-
-            return items;
         }
 
         public List<CONVERTER_DOC> GetConvertingItems(List<string> projectList)
@@ -302,9 +300,7 @@ namespace Ixlano.Service.DataBase
                 string basePath = GetBaseConvertPath(ProjectNo);
                 string stampingfoler = ProjectNo + "000";
                 long pathint = Convert.ToInt64(DocumentID) / 100;
-                string convertPath = Path.Combine(basePath, stampingfoler, pathint.ToString(), DocumentID);
-
-                return convertPath;
+                return Path.Combine(basePath, stampingfoler, pathint.ToString(), DocumentID);
             }
             catch (Exception)
             {
@@ -473,8 +469,6 @@ namespace Ixlano.Service.DataBase
                     document.CURRENT_PAGE = CurrentPage;
                     document.TOTAL_PAGE = TotalPage;
 
-                    var s = (StatusCodeType)State;
-
                     // The start time is set on the first status report of any kind;
                     // ConvertPageStart resets it to the current time.
                     if (document.START_DATETIME == null)
@@ -482,7 +476,7 @@ namespace Ixlano.Service.DataBase
                         document.START_DATETIME = DateTime.Now;
                     }
 
-                    switch (s)
+                    switch ((StatusCodeType)State)
                     {
                         case StatusCodeType.ConvertQStatus:
                             break;

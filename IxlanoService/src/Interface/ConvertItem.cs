@@ -188,14 +188,11 @@ namespace Ixlano.Service.Interface
         {
             // Null parts become empty strings so a partly built item can still be hashed, matching
             // Equals where two null IDs are equal.
-            var ConID = (ConvertID != null) ? ConvertID : "";
-            var ProNo = (ProjectNumber != null) ? ProjectNumber : "";
-
             // Joining without a separator lets different pairs hash alike, e.g. ID "12" with
             // project "3" and ID "1" with project "23" both hash "123"; Equals still tells them
             // apart. Changing ConvertID or ProjectNumber after insertion into a hashed set or
             // dictionary strands the item under its old hash.
-            return (ConID + ProNo).GetHashCode();
+            return ((ConvertID ?? "") + (ProjectNumber ?? "")).GetHashCode();
         }
 
         #endregion IEquatable<ConvertItem> 成员
