@@ -274,7 +274,7 @@ namespace Ixlano.Service.DataBase
             // Waiting items are queued, document-error or status-error rows of the listed projects
             // that have been requeued fewer than 2 times. One row is kept per document number, the
             // oldest, so duplicates of a document are handed out only once per call, oldest first.
-            return m.CONVERTER_DOC.OrderBy(n => n.CREATE_DATETIME)
+            return m.CONVERTER_DOC
                 .Where(n=>projectList.Contains(n.PROJECT_NO))
                 .Where(n=>n.RECONVERTER <2 && (n.STATUS == (int)StatusCodeType.ConvertQStatus 
                 || n.STATUS == (int)StatusCodeType.ConvertDocError 
